@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
-using PritaTec.Model.DTO.Auditoria;
 using PritaTec.Services.Interfaces.Auditoria;
 using PritaTec.Services.Interfaces.Utilidades;
 using PritaTec.Web.Authentication;

@@ -8,7 +8,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using PritaTec.Model.DTO;
-using PritaTec.Model.Filtros.Configuracion;
 using PritaTec.Model.Models.Colaboradores;
 using PritaTec.Model.Models.Configuracion.Perfilamiento;
 using PritaTec.Model.Response;

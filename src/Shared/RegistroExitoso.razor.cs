@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
-using PritaTec.Model.Utilidades.Enums;
 using PritaTec.Services.Interfaces.Auditoria;
 using PritaTec.Services.Interfaces.Utilidades;
 using PritaTec.Web.Authentication;

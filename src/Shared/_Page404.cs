@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
-using PritaTec.Services.Interfaces;
 using PritaTec.Services.Interfaces.Auditoria;
 using PritaTec.Services.Interfaces.Utilidades;
 using PritaTec.Web.Authentication;

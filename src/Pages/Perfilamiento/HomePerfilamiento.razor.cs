@@ -1,4 +1,3 @@
-using MudBlazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using PritaTec.Services.Interfaces.Configuracion.Perfilamiento;

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
-using PritaTec.Model.Models.Configuracion.Maestro.Institucion;
 using PritaTec.Model.Models.Configuracion.Perfilamiento;
 using PritaTec.Services.Interfaces.Auditoria;
 using PritaTec.Services.Interfaces.Configuracion.Perfilamiento;

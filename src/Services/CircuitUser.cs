@@ -1,0 +1,18 @@
+using PritaTec.Web.Authentication;
+
+namespace PritaTec.Web.Services
+{
+    /// <summary>
+    /// Usuario conectado en un circuito de Blazor.
+    /// </summary>
+    public class CircuitUser
+    {
+        public string CircuitId { get; set; }
+        public UserSession usuario { get; set; }
+    }
+
+    public class UserEventArgs : EventArgs
+    {
+        public UserSession usuario { get; set; }
+    }
+}
