@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace PritaTec.Model.Models.Configuracion.Perfilamiento
 {
@@ -20,6 +21,7 @@ namespace PritaTec.Model.Models.Configuracion.Perfilamiento
         /// </summary>
         public long? estado { get; set; }
         public long id_rol { get; set; }
+        [ForeignKey(nameof(id_rol))]
         public Rol rol { get; set; }
         public DateTime fecha_adicion { get; set; }
     }
