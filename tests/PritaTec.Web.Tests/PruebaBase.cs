@@ -83,6 +83,27 @@ public abstract class PruebaBase : BunitContext
         return session;
     }
 
+    /// <summary>
+    /// Repite la aserción hasta que pasa o vence el plazo: el trabajo de los componentes sigue en
+    /// segundo plano (métodos async void, llamadas a la base) sin que siempre haya un nuevo render.
+    /// </summary>
+    protected static void Esperar(Action asercion, int segundos = 10)
+    {
+        var limite = DateTime.Now.AddSeconds(segundos);
+        while (true)
+        {
+            try
+            {
+                asercion();
+                return;
+            }
+            catch (Exception) when (DateTime.Now < limite)
+            {
+                Thread.Sleep(50);
+            }
+        }
+    }
+
     protected string UrlActual => Services.GetRequiredService<NavigationManager>().Uri;
 
     /// <summary>
