@@ -104,6 +104,23 @@ public abstract class PruebaBase : BunitContext
         }
     }
 
+    /// <summary>
+    /// Crea un usuario con un rol nuevo que tiene los módulos dados; devuelve el id del rol.
+    /// </summary>
+    protected long CrearUsuarioConRol(string usuario, long[] modulos, long estado = 1)
+    {
+        using var context = Contexto();
+        var rol = new Model.Models.Configuracion.Perfilamiento.Rol
+        {
+            nombre_rol = "Rol de " + usuario,
+            fecha_adicion = DateTime.Now,
+            modulos = context.modulos.Where(m => modulos.Contains(m.id_modulo)).ToList()
+        };
+        context.usuarios.Add(new Model.Models.Configuracion.Perfilamiento.Usuario { usuario = usuario, email = usuario, nombres = "Nombre", apellidos = "Apellido", estado = estado, rol = rol, fecha_adicion = DateTime.Now });
+        context.SaveChanges();
+        return rol.id_rol;
+    }
+
     protected string UrlActual => Services.GetRequiredService<NavigationManager>().Uri;
 
     /// <summary>
