@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using PritaTec.Model;
 using PritaTec.Model.Models.Colaboradores;
 using PritaTec.Model.Response;
+using PritaTec.Services.Interfaces.Auditoria;
 using PritaTec.Services.Interfaces.Colaboradores;
 
 namespace PritaTec.Services.Colaboradores
@@ -9,10 +10,12 @@ namespace PritaTec.Services.Colaboradores
     public class ColaboradorService : IColaboradorService
     {
         private readonly IDbContextFactory<PritaTecContext> _contextFactory;
+        private readonly IAuditoriaService _auditoriaService;
 
-        public ColaboradorService(IDbContextFactory<PritaTecContext> contextFactory)
+        public ColaboradorService(IDbContextFactory<PritaTecContext> contextFactory, IAuditoriaService auditoriaService)
         {
             _contextFactory = contextFactory;
+            _auditoriaService = auditoriaService;
         }
 
         public async Task<ResponseDTO> insertarRegistroAsistencia(RegistroAsistencia registro)
@@ -43,6 +46,60 @@ namespace PritaTec.Services.Colaboradores
             });
             await context.SaveChangesAsync();
             return ResponseDTO.OK($"{colaborador.nombres} {colaborador.apellidos}");
+        }
+    
+
+        public async Task<IEnumerable<Colaborador>> getColaboradores()
+        {
+            using var context = await _contextFactory.CreateDbContextAsync();
+            return await context.colaboradores.AsNoTracking().ToListAsync();
+        }
+
+        public async Task<ResponseDTO> insertarColaborador(Colaborador colaborador, string usuario, string ip)
+        {
+            using var context = await _contextFactory.CreateDbContextAsync();
+            if (await context.colaboradores.AnyAsync(c => c.cedula == colaborador.cedula && c.id_colaborador != colaborador.id_colaborador))
+            {
+                return ResponseDTO.ERROR($"Ya existe un colaborador con el documento {colaborador.cedula}");
+            }
+
+            var colaboradorBD = await context.colaboradores.FirstOrDefaultAsync(c => c.id_colaborador == colaborador.id_colaborador);
+            string accion = "Actualización de colaborador";
+            if (colaboradorBD == null)
+            {
+                colaboradorBD = new Colaborador { fecha_adicion = DateTime.Now };
+                context.colaboradores.Add(colaboradorBD);
+                accion = "Creación de colaborador";
+            }
+            colaboradorBD.cedula = colaborador.cedula;
+            colaboradorBD.nombres = colaborador.nombres;
+            colaboradorBD.apellidos = colaborador.apellidos;
+            await context.SaveChangesAsync();
+
+            await _auditoriaService.registrarEvento(usuario, ip, accion, $"Colaborador {colaboradorBD.cedula} {colaboradorBD.nombres} {colaboradorBD.apellidos}");
+            return ResponseDTO.OK("Información guardada correctamente");
+        }
+
+        public ResponseDTO validarInfoColaborador(Colaborador colaborador)
+        {
+            if (colaborador.cedula == null)
+            {
+                return ResponseDTO.ERROR("Debes diligenciar el documento");
+            }
+            if (string.IsNullOrWhiteSpace(colaborador.nombres) || string.IsNullOrWhiteSpace(colaborador.apellidos))
+            {
+                return ResponseDTO.ERROR("Debes diligenciar los nombres y apellidos");
+            }
+            return ResponseDTO.OK("");
+        }
+
+        public async Task<IEnumerable<RegistroAsistencia>> getRegistrosAsistencia()
+        {
+            using var context = await _contextFactory.CreateDbContextAsync();
+            var registros = await context.registros_asistencia.AsNoTracking().ToListAsync();
+            var nombres = await context.colaboradores.AsNoTracking().ToDictionaryAsync(c => c.cedula, c => c.nombres + " " + c.apellidos);
+            registros.ForEach(r => r.nombre_colaborador = nombres.GetValueOrDefault(r.cedula_colaborador));
+            return registros;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace PritaTec.Model.Models.Colaboradores
 {
@@ -16,5 +17,10 @@ namespace PritaTec.Model.Models.Colaboradores
         public double? latitud { get; set; }
         public double? longitud { get; set; }
         public DateTime fecha_registro { get; set; }
+        /// <summary>
+        /// Nombre del colaborador, para mostrar; no se guarda
+        /// </summary>
+        [NotMapped]
+        public string nombre_colaborador { get; set; }
     }
 }
