@@ -20,11 +20,6 @@ using (var context = app.Services.GetRequiredService<IDbContextFactory<PritaTecC
     context.Database.EnsureCreated();
 }
 
-if (!app.Environment.IsDevelopment())
-{
-    app.UseExceptionHandler("/Error");
-}
-
 app.UseStaticFiles();
 // Librerías del navegador instaladas con npm (src/package.json), servidas desde node_modules
 string node_modules = Path.Combine(app.Environment.ContentRootPath, "node_modules");

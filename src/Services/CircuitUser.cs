@@ -7,7 +7,6 @@ namespace PritaTec.Web.Services
     /// </summary>
     public class CircuitUser
     {
-        public string CircuitId { get; set; }
         public UserSession usuario { get; set; }
     }
 

@@ -23,7 +23,7 @@ namespace PritaTec.Web.Services
 
         public void ConectarUsuario(string circuitId, UserSession usuario)
         {
-            Circuits[circuitId] = new CircuitUser { CircuitId = circuitId, usuario = usuario };
+            Circuits[circuitId] = new CircuitUser { usuario = usuario };
             UserConnected?.Invoke(this, new UserEventArgs { usuario = usuario });
         }
 
