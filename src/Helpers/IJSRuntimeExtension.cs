@@ -7,13 +7,12 @@ namespace PritaTec.Web.Helpers
     /// </summary>
     public static class IJSRuntimeExtension
     {
+        /// <summary>
+        /// Ícono de SweetAlert; el nombre de cada valor es el del ícono
+        /// </summary>
         public enum TipoMensajeSweetAlert
         {
-            success,
-            error,
-            warning,
-            info,
-            question
+            error
         }
 
         /// <summary>
