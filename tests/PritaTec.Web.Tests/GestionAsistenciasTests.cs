@@ -1,13 +1,9 @@
-using AngleSharp.Dom;
 using Bunit;
 
 namespace PritaTec.Web.Tests;
 
 public class GestionAsistenciasTests : PruebaBase
 {
-    private static IElement Boton(IRenderedComponent<App> cut, string texto) =>
-        cut.FindAll("button").First(b => b.TextContent.Contains(texto));
-
     private IRenderedComponent<App> AgregarColaborador(string cedula, string nombres, string apellidos)
     {
         IniciarSesion("admin@contoso.edu");

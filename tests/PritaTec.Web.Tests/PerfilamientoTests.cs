@@ -1,4 +1,3 @@
-using AngleSharp.Dom;
 using Bunit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,9 +10,6 @@ namespace PritaTec.Web.Tests;
 
 public class PerfilamientoTests : PruebaBase
 {
-    private static IElement Boton(IRenderedComponent<App> cut, string texto) =>
-        cut.FindAll("button").First(b => b.TextContent.Contains(texto));
-
     private IRenderedComponent<App> AbrirComoAdministrador(string url, string esperado)
     {
         IniciarSesion("admin@contoso.edu");

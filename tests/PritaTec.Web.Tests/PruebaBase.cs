@@ -121,6 +121,9 @@ public abstract class PruebaBase : BunitContext
         return rol.id_rol;
     }
 
+    protected static AngleSharp.Dom.IElement Boton(IRenderedComponent<App> cut, string texto) =>
+        cut.FindAll("button").First(b => b.TextContent.Contains(texto));
+
     protected string UrlActual => Services.GetRequiredService<NavigationManager>().Uri;
 
     /// <summary>
