@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using Newtonsoft.Json;
 using Radzen;
 using Radzen.Blazor;
 using PritaTec.Model.Models.Colaboradores;
@@ -31,6 +32,8 @@ namespace PritaTec.Web.Pages
 		IEnumerable<RegistroAsistencia> registros;
 		Colaborador colaboradorToInsert;
 		Colaborador colaboradorToUpdate;
+		// Fila en edición y sus valores al entrar en edición, que CancelEdit le devuelve
+		(Colaborador fila, string valores) colaboradorOriginal;
 
 		#endregion Variables
 
@@ -261,6 +264,7 @@ namespace PritaTec.Web.Pages
 		private async Task EditRow(Colaborador colaborador)
 		{
 			colaboradorToUpdate = colaborador;
+			colaboradorOriginal = (colaborador, JsonConvert.SerializeObject(colaborador));
 			await colaboradoresGrid.EditRow(colaborador);
 		}
 
@@ -273,6 +277,10 @@ namespace PritaTec.Web.Pages
 		private void CancelEdit(Colaborador colaborador)
 		{
 			Reset();
+			if (colaboradorOriginal.fila == colaborador)
+			{
+				JsonConvert.PopulateObject(colaboradorOriginal.valores, colaborador, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+			}
 			colaboradoresGrid.CancelEditRow(colaborador);
 		}
 

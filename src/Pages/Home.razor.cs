@@ -10,6 +10,7 @@ using Microsoft.Extensions.Configuration;
 using PritaTec.Services.Interfaces.Auditoria;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.JSInterop;
+using PritaTec.Web.Helpers;
 using PritaTec.Web.Shared;
 
 namespace PritaTec.Web.Pages;
@@ -55,6 +56,8 @@ public partial class Home
         }
         catch (Exception ex)
         {
+            _logger.LogError(ex, "Error al cargar datos de Home");
+            await _jsRuntime.SweetAlertUsual("Error", "Error interno del servidor", IJSRuntimeExtension.TipoMensajeSweetAlert.error);
         }
     }
 }

@@ -196,8 +196,8 @@ namespace PritaTec.Web.Pages
                 return false;
             }
             var usuario = await _userService.getUsuarioByUser(userSession.UserName);
-            // Any state other than 1 closes the session.
-            if (usuario.estado != 1)
+            // Any state other than 1, or a user that no longer exists, closes the session.
+            if (usuario?.estado != 1)
             {
                 await _userService.registrarAuditoriaCierreSesion(userSession.id_auditoria_login, userSession.UserName!, ipAddress, "La sesión se vence ya se ha inactivado el usuario");
                 await _authenticationService.LimpiarSesion();

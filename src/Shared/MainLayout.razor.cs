@@ -12,7 +12,7 @@ using PritaTec.Web.Helpers;
 
 namespace PritaTec.Web.Shared
 {
-    public class MainLayout : LayoutComponentBase
+    public class MainLayout : LayoutComponentBase, IDisposable
     {
         [Inject] private ILogger<MainLayout> _logger { get; set; }
         [Inject] private IUserService _userService { get; set; }
@@ -34,6 +34,7 @@ namespace PritaTec.Web.Shared
         private bool _isLoading = true;
         private string usuario = "";
         private UserSession session = new UserSession();
+        private DotNetObjectReference<MainLayout> referenciaComponente;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -246,6 +247,7 @@ namespace PritaTec.Web.Shared
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error al cargar Site Template");
+                await _jsRuntime.SweetAlertUsual("Error", "Error interno del servidor", IJSRuntimeExtension.TipoMensajeSweetAlert.error);
             }
 
         }
@@ -283,10 +285,8 @@ namespace PritaTec.Web.Shared
 
             //SE VALIDA EL ESTADO DEL USUARIO INACTIVO
             var usuario = await _userService.getUsuarioByUser(session.UserName);
-            // Any estado other than 1 ends the session. The result of getUsuarioByUser is read
-            // with no null check, so a user name with no matching row throws here, and the
-            // exception is caught and logged in OnAfterRenderAsync.
-            if (usuario.estado != 1)
+            // Any estado other than 1, or a user name with no matching row, ends the session.
+            if (usuario?.estado != 1)
             {
                 await _userService.registrarAuditoriaCierreSesion(session.id_auditoria_login, session.UserName, ipAddress, "La sesión se vence ya se ha inactivado el usuario");
                 await _authenticationService.LimpiarSesion();
@@ -332,13 +332,14 @@ namespace PritaTec.Web.Shared
             // The JS inactivity timer keeps a reference to this component so it can call
             // AlertaLogout and Logout later. It is started only after the session has passed every
             // check.
-            await _jsRuntime.InitializeInactivityTimer(DotNetObjectReference.Create(this));
+            referenciaComponente = DotNetObjectReference.Create(this);
+            await _jsRuntime.InitializeInactivityTimer(referenciaComponente);
 
             return true;
         }
         /// <summary>
-        /// Errors are logged and swallowed. If the audit write fails, the session is not cleared
-        /// and no navigation happens.
+        /// Errors are logged. If the IP lookup or the audit write fails, the session is still
+        /// cleared and the user is sent to the start page.
         /// </summary>
         private async Task CerrarSesion()
         {
@@ -353,7 +354,8 @@ namespace PritaTec.Web.Shared
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error al cerrar sesión");
-
+                await _authenticationService.LimpiarSesion();
+                _navigationManager.NavigateTo("/", true);
             }
         }
 
@@ -405,6 +407,14 @@ namespace PritaTec.Web.Shared
             }
             return session.UserName;
 
+        }
+
+        /// <summary>
+        /// Releases the reference that the JS inactivity timer holds to this component.
+        /// </summary>
+        public void Dispose()
+        {
+            referenciaComponente?.Dispose();
         }
     }
 }

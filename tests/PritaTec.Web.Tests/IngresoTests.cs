@@ -164,6 +164,17 @@ public class IngresoTests : PruebaBase
     }
 
     [Fact]
+    public void SesionRecordadaDeUsuarioQueYaNoExiste_SeLimpiaYMuestraElFormulario()
+    {
+        IniciarSesion("ya-no-existe@contoso.edu");
+
+        var cut = Abrir("/");
+
+        Esperar(() => cut.Find("#cedula"));
+        Assert.Empty(localStorage);
+    }
+
+    [Fact]
     public void SesionRecordadaVigente_EntraAHome()
     {
         IniciarSesion("admin@contoso.edu", last_login: DateTime.Now.AddDays(-1));

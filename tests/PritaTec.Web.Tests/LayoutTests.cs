@@ -56,6 +56,17 @@ public class LayoutTests : PruebaBase
     }
 
     [Fact]
+    public void SesionDeUsuarioQueYaNoExiste_SeLimpiaYVaAlInicio()
+    {
+        IniciarSesion("ya-no-existe@contoso.edu");
+
+        Abrir("/Home");
+
+        Esperar(() => Assert.Equal("http://localhost/", UrlActual));
+        Assert.Empty(localStorage);
+    }
+
+    [Fact]
     public void RolSinModuloRoles_Ve403EnRolesYSoloLaTarjetaDeUsuarios()
     {
         string rol = CrearUsuarioConRol("sinroles@contoso.edu", new long[] { 1, 3 }).ToString();

@@ -32,6 +32,18 @@ public class PerfilamientoTests : PruebaBase
     private void EsperarGuardado(int veces) =>
         Esperar(() => Assert.Equal(veces, JSInterop.Invocations.Count(i => i.Identifier == "successToastr")));
 
+    /// <summary>
+    /// Edita la primera fila, escribe sin guardar y cancela: la fila vuelve a lo guardado.
+    /// </summary>
+    private static void EditarYCancelar(IRenderedComponent<App> cut, string selector, string guardado)
+    {
+        Boton(cut, "edit").Click();
+        Escribir(cut, selector, "Sin guardar");
+        Boton(cut, "close").Click();
+        Assert.Contains(guardado, Filas(cut));
+        Assert.DoesNotContain("Sin guardar", Filas(cut));
+    }
+
     private static void Elegir<T>(IRenderedComponent<App> cut, T valor)
     {
         var dropDown = cut.FindComponent<RadzenDropDown<T>>();
@@ -65,6 +77,9 @@ public class PerfilamientoTests : PruebaBase
 
         Esperar(() => Assert.Equal(new long[] { 2, 5 }, RolGuardado("Coordinación académica")?.modulos.Select(m => m.id_modulo).OrderBy(id => id)));
         Assert.Null(RolGuardado("Coordinación"));
+        EsperarGuardado(2);
+
+        EditarYCancelar(cut, ".rz-data-grid input.form-control", "Coordinación académica");
         using var context = Contexto();
         Assert.Equal(2, context.auditoria_eventos.Count(e => e.usuario == "admin@contoso.edu" && e.descripcion.StartsWith("Rol Coordinación")));
     }
@@ -112,6 +127,9 @@ public class PerfilamientoTests : PruebaBase
         Boton(cut, "check").Click();
 
         Esperar(() => Assert.Equal("Marta Lucía", Guardado().nombres));
+        EsperarGuardado(2);
+
+        EditarYCancelar(cut, "input[placeholder='Nombres']", "Marta Lucía");
         using var auditoria = Contexto();
         Assert.Equal(2, auditoria.auditoria_eventos.Count(e => e.usuario == "admin@contoso.edu" && e.descripcion.StartsWith("Usuario docente@contoso.edu")));
     }

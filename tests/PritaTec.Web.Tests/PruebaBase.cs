@@ -59,14 +59,15 @@ public abstract class PruebaBase : BunitContext
     protected PritaTecContext Contexto() => Services.GetRequiredService<IDbContextFactory<PritaTecContext>>().CreateDbContext();
 
     /// <summary>
-    /// Abre la aplicación en la URL como lo hace el navegador: un circuito nuevo con App.
+    /// Abre la aplicación en la URL como lo hace el navegador: un circuito nuevo con App, con la
+    /// IP con la que el servidor recibió la página.
     /// </summary>
-    protected IRenderedComponent<App> Abrir(string url)
+    protected IRenderedComponent<App> Abrir(string url, string ip_address = "127.0.0.1")
     {
         DisposeComponentsAsync().GetAwaiter().GetResult();
         Services.GetRequiredService<CircuitHandlerService>().CirtuidId ??= "circuito-" + Guid.NewGuid().ToString("N");
         Services.GetRequiredService<NavigationManager>().NavigateTo(url);
-        return Render<App>();
+        return Render<App>(parametros => parametros.Add(app => app.ip_address, ip_address));
     }
 
     /// <summary>

@@ -58,11 +58,11 @@ public class RegistroTests : PruebaBase
     }
 
     [Fact]
-    public void IpNoAutorizada_VaANoAutorizado()
+    public void IpNoAutorizada_VaANoAutorizadoAunqueElNavegadorInformeUnaAutorizada()
     {
-        JSInterop.Setup<string>("getIpAddress").SetResult("203.0.113.5");
+        JSInterop.Setup<string>("getIpAddress").SetResult("127.0.0.1");
 
-        var cut = Abrir("/Registro/Norte");
+        var cut = Abrir("/Registro/Norte", "203.0.113.5");
 
         Esperar(() => Assert.EndsWith("/NoAutorizado", UrlActual));
         Esperar(() => Assert.Contains("No estás dentro de la red", cut.Markup));

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
+using Newtonsoft.Json;
 using Radzen;
 using Radzen.Blazor;
 using PritaTec.Model.Response;
@@ -37,6 +38,8 @@ namespace PritaTec.Web.Pages.Perfilamiento
 		IEnumerable<Modulo> modulos;
 		Rol rolToInsert;
 		Rol rolToUpdate;
+		// Fila en edición y sus valores al entrar en edición, que CancelEdit le devuelve
+		(Rol fila, string valores) rolOriginal;
 		List<long> ids_selected_modules;
 
 		#endregion Variables
@@ -304,6 +307,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
 			// selected and rol.modulos is left unchanged while editing.
 			ids_selected_modules = rol.modulos.Select(m => m.id_modulo).ToList();
 			rolToUpdate = rol;
+			rolOriginal = (rol, JsonConvert.SerializeObject(rol));
 			await rolesGrid.EditRow(rol);
 		}
 
@@ -375,6 +379,10 @@ namespace PritaTec.Web.Pages.Perfilamiento
 		{
 			rolToInsert = null;
 			rolToUpdate = null;
+			if (rolOriginal.fila == rol)
+			{
+				JsonConvert.PopulateObject(rolOriginal.valores, rol, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+			}
 			rolesGrid.CancelEditRow(rol);
 		}
 

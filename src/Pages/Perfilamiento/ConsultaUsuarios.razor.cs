@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
+using Newtonsoft.Json;
 using Radzen;
 using Radzen.Blazor;
 using PritaTec.Model.Models;
@@ -53,6 +54,11 @@ namespace PritaTec.Web.Pages.Perfilamiento
         /// Objeto que será asignado con la información para actualizar el usuario en cuestión
         /// </summary>
         private Usuario? usuarioToUpdate;
+
+        /// <summary>
+        /// Fila en edición y sus valores al entrar en edición, que CancelEdit le devuelve
+        /// </summary>
+        private (Usuario fila, string valores) usuarioOriginal;
 
         /// <summary>
         /// Objeto con las áreas registradas en los usuarios del sistema
@@ -575,6 +581,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
             // Setting usuarioToUpdate makes the email cell read-only and disables the add button
             // while this row is being edited.
             usuarioToUpdate = usuario;
+            usuarioOriginal = (usuario, JsonConvert.SerializeObject(usuario));
             // Requires the grid reference captured during render. It is null until the first
             // render has completed.
             await usuariosGrid.EditRow(usuario);
@@ -672,9 +679,13 @@ namespace PritaTec.Web.Pages.Perfilamiento
         private void CancelEdit(Usuario usuario)
         {
             // Both markers are cleared so the add button is enabled again and the email column
-            // returns to insert-mode behavior.
+            // returns to insert-mode behavior. An edited row gets back its values from EditRow.
             usuarioToInsert = null;
             usuarioToUpdate= null;
+            if (usuarioOriginal.fila == usuario)
+            {
+                JsonConvert.PopulateObject(usuarioOriginal.valores, usuario, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+            }
             usuariosGrid.CancelEditRow(usuario);
         }
 

@@ -9,6 +9,7 @@ using PritaTec.Services.Interfaces.Auditoria;
 using Microsoft.AspNetCore.Components.Authorization;
 using PritaTec.Web.Authentication;
 using PritaTec.Web.Authorization;
+using PritaTec.Web.Helpers;
 using PritaTec.Web.Shared;
 using Microsoft.JSInterop;
 
@@ -130,12 +131,12 @@ namespace PritaTec.Web.Pages.Perfilamiento
                 {
                     // The lookup runs after the first render, which only shows the loader. If no
                     // user is found or the call throws, _isLoading stays true and the loader
-                    // remains.
+                    // remains; a thrown error is logged and shown.
                     Usuario? usuario = await _userService.getUsuarioByUser(session.UserName);
                     if ( usuario == null) { return; }
                     nombre_usuario = usuario.nombres + " " + usuario.apellidos;
                     
-                    if (string.IsNullOrEmpty(nombre_usuario))
+                    if (string.IsNullOrWhiteSpace(nombre_usuario))
                     {
                         nombre_usuario = session.UserName;
                     }
@@ -145,9 +146,10 @@ namespace PritaTec.Web.Pages.Perfilamiento
                     StateHasChanged();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                _logger.LogError(ex, "Error al cargar datos de Perfilamiento");
+                await _jsRuntime.SweetAlertUsual("Error", "Error interno del servidor", IJSRuntimeExtension.TipoMensajeSweetAlert.error);
             }
         }
     }

@@ -345,9 +345,9 @@ public class UserTracking : ComponentBase, IDisposable
     }
    
     /// <summary>
-    /// async void is required by the event signature. The empty catch keeps an exception from
-    /// escaping a method nobody awaits. InvokeAsync runs the reload on this component's dispatcher
-    /// instead of the thread raising the event.
+    /// async void is required by the event signature. The catch logs and shows an exception
+    /// that would otherwise escape a method nobody awaits. InvokeAsync runs the reload on this
+    /// component's dispatcher instead of the thread raising the event.
     /// </summary>
     private async void UserService_UserConnected(object sender, UserEventArgs e)
     {
@@ -358,8 +358,10 @@ public class UserTracking : ComponentBase, IDisposable
             await _jsRuntime.InvokeVoidAsync("successToastr", $"El usuario {e.usuario.UserName} se ha conectado");
             await InvokeAsync(StateHasChanged);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            _logger.LogError(ex, "Error al consultar información de UserTracking");
+            await _jsRuntime.SweetAlertUsual("Error", "Error al consultar información", Helpers.IJSRuntimeExtension.TipoMensajeSweetAlert.error);
         }
     }
     private async void UserService_UserDisconnected(object sender, UserEventArgs e)
@@ -370,8 +372,10 @@ public class UserTracking : ComponentBase, IDisposable
             await _jsRuntime.InvokeVoidAsync("warningToastr", $"El usuario {e.usuario.UserName} se ha desconectado");
             await InvokeAsync(StateHasChanged);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            _logger.LogError(ex, "Error al consultar información de UserTracking");
+            await _jsRuntime.SweetAlertUsual("Error", "Error al consultar información", Helpers.IJSRuntimeExtension.TipoMensajeSweetAlert.error);
         }
     }
 
