@@ -54,7 +54,7 @@ namespace PritaTec.Web.Authentication
 
         public void conectarCircuito(UserSession session)
         {
-            _circuitUserService.ConectarUsuario(_circuitHandler.CirtuidId, session);
+            _circuitUserService.ConectarUsuario(_circuitHandler.CircuitId, session);
         }
     }
 }

@@ -148,11 +148,11 @@ namespace PritaTec.Web.Pages
         /// JS interop, used for the IP lookup, can only be relied on after rendering, so the check
         /// runs here on the first render only.
         /// </summary>
-        protected override async Task OnAfterRenderAsync(bool firsRender)
+        protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             try
             {
-                if (firsRender)
+                if (firstRender)
                 {
                     await ValidarRememberMe();
                     // OnAfterRenderAsync does not re-render by itself. StateHasChanged swaps the

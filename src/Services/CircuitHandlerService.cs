@@ -9,7 +9,7 @@ namespace PritaTec.Web.Services
     {
         private readonly ICircuitUserService _circuitUserService;
 
-        public string CirtuidId { get; set; }
+        public string CircuitId { get; set; }
 
         public CircuitHandlerService(ICircuitUserService circuitUserService)
         {
@@ -18,7 +18,7 @@ namespace PritaTec.Web.Services
 
         public override Task OnCircuitOpenedAsync(Circuit circuit, CancellationToken cancellationToken)
         {
-            CirtuidId = circuit.Id;
+            CircuitId = circuit.Id;
             return base.OnCircuitOpenedAsync(circuit, cancellationToken);
         }
 

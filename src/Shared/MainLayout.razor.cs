@@ -209,12 +209,12 @@ namespace PritaTec.Web.Shared
             }
         }
 
-        protected override async Task OnAfterRenderAsync(bool firsRender)
+        protected override async Task OnAfterRenderAsync(bool firstRender)
         {
 
             try
             {
-                if (firsRender)
+                if (firstRender)
                 {
                     var sesionValida = await ValidarAutenticacionUsuario();
                     if (!sesionValida)

@@ -68,11 +68,11 @@ namespace PritaTec.Web.Shared
             builder.AddContent(7, Body);
         }
 
-        protected override async Task OnAfterRenderAsync(bool firsRender)
+        protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             try
             {
-                if (firsRender)
+                if (firstRender)
                 {
                     _isLoading = false;
                     this.StateHasChanged();

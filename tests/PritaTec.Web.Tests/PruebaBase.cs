@@ -65,7 +65,7 @@ public abstract class PruebaBase : BunitContext
     protected IRenderedComponent<App> Abrir(string url, string ip_address = "127.0.0.1")
     {
         DisposeComponentsAsync().GetAwaiter().GetResult();
-        Services.GetRequiredService<CircuitHandlerService>().CirtuidId ??= "circuito-" + Guid.NewGuid().ToString("N");
+        Services.GetRequiredService<CircuitHandlerService>().CircuitId ??= "circuito-" + Guid.NewGuid().ToString("N");
         Services.GetRequiredService<NavigationManager>().NavigateTo(url);
         return Render<App>(parametros => parametros.Add(app => app.ip_address, ip_address));
     }

@@ -279,7 +279,7 @@ public class UserTracking : ComponentBase, IDisposable
         // Requires the registered CircuitHandler to be a CircuitHandlerService, otherwise the cast
         // throws and the page fails to initialize.
         handler = (CircuitHandlerService)BlazorCircuitHandler;
-        MyCircuitMessage = "ID : " + handler.CirtuidId;
+        MyCircuitMessage = "ID : " + handler.CircuitId;
 
         // These events fire for connections other than this page's own. Each one reloads the whole
         // list. Dispose removes both handlers so the service stops calling into this component
