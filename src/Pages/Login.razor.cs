@@ -8,7 +8,6 @@ using PritaTec.Model.Response;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
 using PritaTec.Services.Utilidades;
-using IJSRuntimeExtensions = Microsoft.JSInterop.JSRuntimeExtensions;
 using System.Net.Mail;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -165,7 +164,7 @@ namespace PritaTec.Web.Pages
             {
                 // On failure _isLoading stays true, so the loading component stays behind the
                 // error alert.
-                this._logger.LogError(ex, $"Error al cargar datos de login");
+                this._logger.LogError(ex, "Error al cargar datos de login");
                 await _jsRuntime.SweetAlertUsual("Error", "Error interno del servidor", IJSRuntimeExtension.TipoMensajeSweetAlert.error);
             }
         }
@@ -253,7 +252,7 @@ namespace PritaTec.Web.Pages
                     if (respuesta.estado.Equals("OK"))
                     {
                 
-                        await IJSRuntimeExtensions.InvokeVoidAsync(_jsRuntime, "Swal.close");
+                        await _jsRuntime.InvokeVoidAsync("Swal.close");
                         // rememberMe.ToString() gives "True" or "False". The values travel
                         // encrypted in the path to the one-time-code page.
                         Dictionary<string,string> parametros = new Dictionary<string, string>
@@ -273,7 +272,7 @@ namespace PritaTec.Web.Pages
                 catch (Exception e)
                 {
                     this._logger.LogError(e, $"Error al realizar login para usuario {usuario.usuario}");
-                    await IJSRuntimeExtensions.InvokeVoidAsync(_jsRuntime, "Swal.close");
+                    await _jsRuntime.InvokeVoidAsync("Swal.close");
                     await _jsRuntime.SweetAlertUsual("Error", "Error interno del servidor",  IJSRuntimeExtension.TipoMensajeSweetAlert.error);
                 }
                 

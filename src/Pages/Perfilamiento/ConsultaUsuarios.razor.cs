@@ -257,7 +257,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
                 columnas.AddAttribute(75, "Type", typeof(IEnumerable<long?>));
                 // FilterValue is re-read on each render, so the dropdown selection applies after
                 // the Change handler normalizes empty to null.
-                columnas.AddAttribute(76, "FilterValue", (object?)selectedEstadoIds);
+                columnas.AddAttribute(76, "FilterValue", selectedEstadoIds);
                 columnas.AddAttribute(77, "FilterOperator", FilterOperator.Contains);
                 columnas.AddAttribute(78, "LogicalFilterOperator", LogicalFilterOperator.Or);
                 columnas.AddAttribute(79, "FilterTemplate", new RenderFragment<RadzenDataGridColumn<Usuario>>(context => celda =>
@@ -272,7 +272,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
                     celda.AddAttribute(87, "ValueProperty", "id_estado");
                     celda.AddAttribute(88, "TextProperty", "descripcion");
                     celda.AddAttribute(89, "Multiple", true);
-                    celda.AddAttribute(90, "Value", (object?)selectedEstadoIds);
+                    celda.AddAttribute(90, "Value", selectedEstadoIds);
                     celda.AddAttribute(91, "ValueChanged", EventCallback.Factory.Create<IEnumerable<long?>>(this, (IEnumerable<long?> valor) => selectedEstadoIds = valor));
                     // ValueExpression is required by Radzen for two-way binding when Value and
                     // ValueChanged are set by hand.
@@ -290,7 +290,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
                     celda.AddAttribute(100, "Data", estados);
                     celda.AddAttribute(101, "TextProperty", "descripcion");
                     celda.AddAttribute(102, "ValueProperty", "id_estado");
-                    celda.AddAttribute(103, "value", (object?)usuario.estado);
+                    celda.AddAttribute(103, "value", usuario.estado);
                     celda.AddAttribute(104, "valueChanged", EventCallback.Factory.Create<long?>(this, (long? valor) => usuario.estado = valor));
                     celda.CloseComponent();
                 }));
@@ -341,7 +341,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
                 columnas.AddAttribute(126, "Title", "Rol");
                 // Non-nullable long here matches id_rol, unlike the nullable estado filter above.
                 columnas.AddAttribute(127, "Type", typeof(IEnumerable<long>));
-                columnas.AddAttribute(128, "FilterValue", (object?)selectedRolIds);
+                columnas.AddAttribute(128, "FilterValue", selectedRolIds);
                 columnas.AddAttribute(129, "FilterOperator", FilterOperator.Contains);
                 columnas.AddAttribute(130, "LogicalFilterOperator", LogicalFilterOperator.Or);
                 columnas.AddAttribute(131, "FilterTemplate", new RenderFragment<RadzenDataGridColumn<Usuario>>(context => celda =>
@@ -356,7 +356,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
                     celda.AddAttribute(139, "ValueProperty", "id_rol");
                     celda.AddAttribute(140, "TextProperty", "nombre_rol");
                     celda.AddAttribute(141, "Multiple", true);
-                    celda.AddAttribute(142, "Value", (object?)selectedRolIds);
+                    celda.AddAttribute(142, "Value", selectedRolIds);
                     celda.AddAttribute(143, "ValueChanged", EventCallback.Factory.Create<IEnumerable<long>>(this, (IEnumerable<long> valor) => selectedRolIds = valor));
                     celda.AddAttribute(144, "ValueExpression", (Expression<Func<IEnumerable<long>>>)(() => selectedRolIds));
                     celda.CloseComponent();
@@ -374,7 +374,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
                     celda.AddAttribute(154, "ValueProperty", "id_rol");
                     // id_rol is non-nullable, so a new user shows 0 until a role is picked. The
                     // grid has no clear option.
-                    celda.AddAttribute(155, "value", (object)usuario.id_rol);
+                    celda.AddAttribute(155, "value", usuario.id_rol);
                     celda.AddAttribute(156, "valueChanged", EventCallback.Factory.Create<long>(this, (long valor) => usuario.id_rol = valor));
                     celda.CloseComponent();
                 }));
@@ -442,7 +442,7 @@ namespace PritaTec.Web.Pages.Perfilamiento
                     // Suggestions come from the distinct areas of the loaded users, so free text
                     // is still allowed for a new area.
                     celda.AddAttribute(195, "Data", areas);
-                    celda.AddAttribute(196, "Value", (object?)usuario.area);
+                    celda.AddAttribute(196, "Value", usuario.area);
                     celda.AddAttribute(197, "ValueChanged", EventCallback.Factory.Create<string>(this, (string valor) => usuario.area = valor));
                     celda.AddAttribute(198, "ValueExpression", (Expression<Func<string>>)(() => usuario.area));
                     celda.CloseComponent();
