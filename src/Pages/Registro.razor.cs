@@ -40,7 +40,7 @@ namespace PritaTec.Web.Pages {
 
         [Parameter] public string sede { get; set; } = null!;
         // IP con la que el servidor recibió la página (_Host); el navegador no la puede cambiar
-        [CascadingParameter(Name = "ip_address")] private string ip_cliente { get; set; } = null!;
+        [CascadingParameter(Name = "ip_address")] private string ip_address { get; set; } = null!;
         private string nombre_registro_exitoso = "";
         private bool _isLoading = true;
         private bool _registroExitoso = false;
@@ -169,7 +169,6 @@ namespace PritaTec.Web.Pages {
                         return;
                     }
 
-                    string ip_address = ip_cliente;
                     var ips = _userService.consultarIpsAutorizados();
                     if (!ips.Any(ip => ip.ip_address.Equals(ip_address))) {
                         _navigationManager.NavigateTo("/NoAutorizado", true);
@@ -206,7 +205,6 @@ namespace PritaTec.Web.Pages {
                     await _jsRuntime.SweetAlertConfirmSuccess("Error", $"Sede {registro.sede} no válida", IJSRuntimeExtension.TipoMensajeSweetAlert.error);
                     return;
                 }
-                string ip_address = ip_cliente;
                 registro.ip_address = ip_address;
 
                 registro.latitud = ubicacion.latitud;

@@ -152,9 +152,7 @@ namespace PritaTec.Web.Shared
             try
             {
                 // A non-numeric id_modulo throws here and the method returns false.
-                var result = modulosUsuario.Any(m => m.id_modulo == long.Parse(id_modulo));
-
-                return result;
+                return modulosUsuario.Any(m => m.id_modulo == long.Parse(id_modulo));
             }
             catch (Exception)
             {
